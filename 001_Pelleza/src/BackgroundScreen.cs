@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using GameStateManagement;
 
 namespace Pelleza
 {
@@ -14,11 +13,23 @@ namespace Pelleza
 
 		BackGround[] _background = new BackGround[2];
 		Vector2[] _camera = new Vector2[2];
+		bool _drawTitle = true;
+		float _titlePosition;
 
 		public BackgroundScreen()
 		{
 			TransitionOnTime = TimeSpan.FromSeconds(.5);
 			TransitionOffTime = TimeSpan.FromSeconds(.5);
+		}
+
+		public BackgroundScreen(bool drawTitle) : this()
+		{
+			_drawTitle = drawTitle;
+		}
+
+		public void SetTitlePosition(float position)
+		{
+			_titlePosition = position;
 		}
 
 		public override void LoadContent()
@@ -92,8 +103,10 @@ namespace Pelleza
 			// The image is scaled to the screen width and its aspect ratio is kept, so its height
 			// can be more or less than the screen's.
 			float scaling = (float)fullscreen.Width / (float)_backgroundTexture.Width;
-			Rectangle dest = new Rectangle(0, 0, fullscreen.Width, (int)(_backgroundTexture.Height * scaling));
+			Rectangle dest = new Rectangle(0, (int)_titlePosition, fullscreen.Width, (int)(_backgroundTexture.Height * scaling));
 
+			if (!_drawTitle)
+				return;
 			spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 			spriteBatch.Draw(_backgroundTexture, dest, Color.White);
 			spriteBatch.End();

@@ -79,7 +79,7 @@ namespace Pelleza
         public HotseatScreen()
         {
             _trackName = GameSession.Instance.CurrentTrackName;
-            _setupPlayers = GameSession.Instance.Players;
+            _setupPlayers = GameSession.Instance.PlayerProfiles;
             foreach (PlayerProfile profile in _setupPlayers)
             {
                 Player p = new Player(profile);
@@ -124,7 +124,7 @@ namespace Pelleza
             // Load the selected track and add it to the CollisionManager
             string trackPath = TrackBasePath + _trackName + TrackExtension;
 
-            Stream trackFile = FileHelper.LoadGameContentFile(trackPath);
+            FileStream trackFile = FileHelper.LoadGameContentFile(trackPath);
             Track.Instance.Load(trackFile);
             trackFile.Close();
             CollisionManager.Instance.Track = Track.Instance;
@@ -467,17 +467,17 @@ namespace Pelleza
                 PauseGame();
 
                 // Show pause menu screen
-                PauseMenuScreen pauseScreen = new PauseMenuScreen(_players.Count > 1 ? true : false);
+                PauseMenuScreen pauseScreen = new PauseMenuScreen("Paused", _players.Count > 1 ? true : false, false, true, false);
                 pauseScreen.Centered = true;
                 pauseScreen.RestartEvent += OnRestart;
-                pauseScreen.ContinueEvent += OnContinue;
+                pauseScreen.ResumeEvent += OnContinue;
                 pauseScreen.GiveUpEvent += OnGiveUp;
                 ScreenManager.AddScreen(pauseScreen);
             }
 
             if (_gameState == GameState.Running)
             {
-                _currentPlayer.HandleInput(input);
+                _currentPlayer.HandleInput(input, false);
             }
         }
 
@@ -510,7 +510,7 @@ namespace Pelleza
 
         protected void OnRestart(object sender, EventArgs e)
         {
-            GameSession.Instance.Start();
+            GameSession.Instance.StartMultiplayerGame();
         }
 
         #endregion
@@ -539,7 +539,7 @@ namespace Pelleza
                 _startCounter.Draw();
             }
 
-            _overlay.DrawHotseatMode(_players, _currentPlayer, _gameTime);
+            _overlay.DrawHotseatMode(_players, _currentPlayer, _gameTime, _leader);
 
             if (_gameState == GameState.AllPlayersFinished)
             {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Storage;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
@@ -115,7 +116,8 @@ namespace Pelleza
         {
             // The file name is built from the track name and profile id, so each player keeps only
             // one recording per track and saving overwrites it.
-            return "Content\\Recordings\\" + trackName + "_" + profile.Id + ".rec";
+            return Path.Combine(StorageContainer.TitleLocation,
+                "Content\\Recordings\\" + trackName + "_" + profile.Id + ".rec");
         }
 
         // Only lets recordings resolve to the game's own data types and plain values

@@ -360,18 +360,18 @@ namespace Pelleza
 
             foreach (TrackData.Trigger trg in data.Triggers)
             {
-                if (trg.Type == TriggerTypes.GravityChange)
+                if (trg.Type == (int)TriggerTypes.GravityChange)
                 {
                     GravityTrigger gt = new GravityTrigger(trg);
                     AddObject(gt);
 
                 }
-                else if (trg.Type == TriggerTypes.LayerChange)
+                else if (trg.Type == (int)TriggerTypes.LayerChange)
                 {
                     LayerTrigger lt = new LayerTrigger(trg);
                     AddObject(lt);
                 }
-                else if (trg.Type == TriggerTypes.Kill)
+                else if (trg.Type == (int)TriggerTypes.Kill)
                 {
                     KillTrigger kt = new KillTrigger(trg);
                     AddObject(kt);
