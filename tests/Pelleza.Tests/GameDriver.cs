@@ -145,6 +145,41 @@ namespace Pelleza.Tests
         }
 
         /// <summary>
+        /// The state of the race screen at the bottom of the screens.
+        /// </summary>
+        public BaseGameScreen.GameState RaceState
+        {
+            get
+            {
+                BaseGameScreen race = Screens.OfType<BaseGameScreen>().First();
+                return (BaseGameScreen.GameState)typeof(BaseGameScreen)
+                    .GetProperty("CurrentGameState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(race, null);
+            }
+        }
+
+        public void TickUntilRaceState(BaseGameScreen.GameState state, int maxFrames)
+        {
+            TickUntil(() => Screens.OfType<BaseGameScreen>().Any() && RaceState == state, maxFrames, state.ToString());
+        }
+
+        /// <summary>
+        /// From the main menu: Single Player, the track, then the countdown until Go.
+        /// </summary>
+        public SoloGameScreen StartSoloRace(string track)
+        {
+            Choose("Single Player");
+            TickUntilTop<ListMenuScreen>();
+            Choose(track);
+            TickUntilRaceState(BaseGameScreen.GameState.Running, 900);
+            return (SoloGameScreen)Top;
+        }
+
+        public Player Player
+        {
+            get { return GameSession.Instance.CurrentPlayer; }
+        }
+
+        /// <summary>
         /// From start-up: the splash, then the main menu.
         /// </summary>
         public void StartToMainMenu()
