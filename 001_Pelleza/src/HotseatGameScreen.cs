@@ -33,9 +33,11 @@ namespace Pelleza
         {
             base.LoadContent();
 
+            // Assigned, not added: the players stay from track to track, and the screen of an
+            // earlier track must not charge a restart as well.
             foreach (Player p in Players)
             {
-                p.PlayerRestart += OnPlayerRestart;
+                p.PlayerRestart = OnPlayerRestart;
             }
             CurrentPlayer = Players[0];
             _leader = Players[0];
