@@ -1,6 +1,4 @@
 // Stand-in for Microsoft XNA Framework 3.1: silent audio and music (Microsoft.Xna.Framework.Audio and .Media).
-using System;
-
 namespace Microsoft.Xna.Framework.Audio
 {
     public enum SoundState { Playing, Paused, Stopped }
@@ -12,29 +10,25 @@ namespace Microsoft.Xna.Framework.Audio
         internal SoundEffect() { }
 
         public static float MasterVolume { get; set; }
-        public string Name { get; internal set; }
 
         public bool Play() { return true; }
         public bool Play(float volume, float pitch, float pan) { return true; }
         public SoundEffectInstance CreateInstance() { return new SoundEffectInstance(); }
     }
 
-    /// <summary>Silent; State follows Play, Pause, Resume and Stop.</summary>
-    public class SoundEffectInstance : IDisposable
+    /// <summary>Silent; State follows Play, Pause and Stop.</summary>
+    public class SoundEffectInstance
     {
         internal SoundEffectInstance() { Volume = 1; State = SoundState.Stopped; }
 
         public float Volume { get; set; }
         public float Pitch { get; set; }
-        public float Pan { get; set; }
         public bool IsLooped { get; set; }
         public SoundState State { get; private set; }
 
         public void Play() { State = SoundState.Playing; }
         public void Pause() { if (State == SoundState.Playing) State = SoundState.Paused; }
-        public void Resume() { if (State == SoundState.Paused) State = SoundState.Playing; }
         public void Stop() { State = SoundState.Stopped; }
-        public void Dispose() { State = SoundState.Stopped; }
     }
 }
 
@@ -45,18 +39,15 @@ namespace Microsoft.Xna.Framework.Media
     public class Song
     {
         internal Song() { }
-
-        public string Name { get; internal set; }
     }
 
-    /// <summary>Silent; State follows Play, Pause, Resume and Stop.</summary>
+    /// <summary>Silent; State follows Play and Stop.</summary>
     public static class MediaPlayer
     {
         private static float _volume = 1;
 
         public static MediaState State { get; private set; }
         public static bool IsRepeating { get; set; }
-        public static bool IsMuted { get; set; }
 
         public static float Volume
         {
@@ -64,14 +55,7 @@ namespace Microsoft.Xna.Framework.Media
             set { _volume = MathHelper.Clamp(value, 0, 1); }
         }
 
-        public static void Play(Song song)
-        {
-            if (song == null) throw new ArgumentNullException("song");
-            State = MediaState.Playing;
-        }
-
+        public static void Play(Song song) { State = MediaState.Playing; }
         public static void Stop() { State = MediaState.Stopped; }
-        public static void Pause() { if (State == MediaState.Playing) State = MediaState.Paused; }
-        public static void Resume() { if (State == MediaState.Paused) State = MediaState.Playing; }
     }
 }

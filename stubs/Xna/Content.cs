@@ -12,7 +12,7 @@ namespace Microsoft.Xna.Framework.Content
         public ContentLoadException(string message) : base(message) { }
     }
 
-    public class ContentManager : IDisposable
+    public class ContentManager
     {
         private readonly Dictionary<string, object> _loaded = new Dictionary<string, object>();
 
@@ -20,53 +20,35 @@ namespace Microsoft.Xna.Framework.Content
 
         public ContentManager(IServiceProvider serviceProvider, string rootDirectory)
         {
-            if (serviceProvider == null) throw new ArgumentNullException("serviceProvider");
-            ServiceProvider = serviceProvider;
             RootDirectory = rootDirectory;
         }
 
-        public IServiceProvider ServiceProvider { get; private set; }
         public string RootDirectory { get; set; }
 
         /// <summary>Texture2D (64x64, Name = assetName), SpriteFont, SoundEffect and Song are cached by name; other types throw.</summary>
         public virtual T Load<T>(string assetName)
         {
-            if (string.IsNullOrEmpty(assetName)) throw new ArgumentNullException("assetName");
             object asset;
             if (!_loaded.TryGetValue(assetName, out asset))
             {
                 asset = Create(typeof(T), assetName);
                 _loaded.Add(assetName, asset);
             }
-            if (!(asset is T))
-                throw new ContentLoadException("Asset '" + assetName + "' was loaded before as " + asset.GetType().Name + ", not " + typeof(T).Name + ".");
             return (T)asset;
         }
 
         private object Create(Type type, string assetName)
         {
-            if (type == typeof(Texture2D))
-            {
-                IGraphicsDeviceService service = ServiceProvider.GetService(typeof(IGraphicsDeviceService)) as IGraphicsDeviceService;
-                return new Texture2D(service == null ? null : service.GraphicsDevice, 64, 64) { Name = assetName };
-            }
+            if (type == typeof(Texture2D)) return new Texture2D(null, 64, 64, 1, TextureUsage.None, SurfaceFormat.Color) { Name = assetName };
             if (type == typeof(SpriteFont)) return new SpriteFont();
-            if (type == typeof(SoundEffect)) return new SoundEffect { Name = assetName };
-            if (type == typeof(Song)) return new Song { Name = assetName };
+            if (type == typeof(SoundEffect)) return new SoundEffect();
+            if (type == typeof(Song)) return new Song();
             throw new ContentLoadException("Error loading \"" + assetName + "\": the stand-in has no content of type " + type.Name + ".");
         }
 
         public virtual void Unload()
         {
-            foreach (object asset in _loaded.Values)
-            {
-                IDisposable disposable = asset as IDisposable;
-                if (disposable != null)
-                    disposable.Dispose();
-            }
             _loaded.Clear();
         }
-
-        public void Dispose() { Unload(); }
     }
 }

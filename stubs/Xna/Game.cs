@@ -101,7 +101,6 @@ namespace Microsoft.Xna.Framework
         private TimeSpan _lastRealTime;
         private TimeSpan _nextFrame;
         private bool _initialized;
-        private bool _active = true;
         internal GraphicsDeviceManager GraphicsManager;
         internal bool ComponentsInitialized;
         internal GameForm Form;
@@ -115,15 +114,12 @@ namespace Microsoft.Xna.Framework
             Content = new ContentManager(Services);
             Components = new GameComponentCollection(this);
             TargetElapsedTime = TimeSpan.FromTicks(166667);
-            IsFixedTimeStep = true;
         }
 
         public GameServiceContainer Services { get; private set; }
         public ContentManager Content { get; set; }
         public GameComponentCollection Components { get; private set; }
         public TimeSpan TargetElapsedTime { get; set; }
-        public bool IsFixedTimeStep { get; set; }
-        public bool IsActive { get { return _active; } }
 
         public GraphicsDevice GraphicsDevice
         {
@@ -235,26 +231,14 @@ namespace Microsoft.Xna.Framework
 
         public void Dispose()
         {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
-            if (!disposing)
-                return;
-            if (Content != null)
-                Content.Dispose();
-            if (GraphicsManager != null)
-                GraphicsManager.Dispose();
+            if (GraphicsDevice != null)
+                GraphicsDevice.Dispose();
             if (Form != null && !Form.IsDisposed)
                 Form.Dispose();
         }
-
-        internal void SetActive(bool active) { _active = active; }
     }
 
-    public class GraphicsDeviceManager : IGraphicsDeviceService, IDisposable
+    public class GraphicsDeviceManager : IGraphicsDeviceService
     {
         private readonly Game _game;
 
@@ -277,20 +261,6 @@ namespace Microsoft.Xna.Framework
         {
             GraphicsDevice = new GraphicsDevice(PreferredBackBufferWidth, PreferredBackBufferHeight);
             _game.Form.ApplySize(PreferredBackBufferWidth, PreferredBackBufferHeight, IsFullScreen);
-        }
-
-        public void ApplyChanges()
-        {
-            if (GraphicsDevice == null)
-                return;
-            GraphicsDevice.ResizeBackBuffer(PreferredBackBufferWidth, PreferredBackBufferHeight);
-            _game.Form.ApplySize(PreferredBackBufferWidth, PreferredBackBufferHeight, IsFullScreen);
-        }
-
-        public void Dispose()
-        {
-            if (GraphicsDevice != null)
-                GraphicsDevice.Dispose();
         }
     }
 
@@ -374,16 +344,9 @@ namespace Microsoft.Xna.Framework
             _game.ExitRequested = true;
         }
 
-        protected override void OnActivated(EventArgs e)
-        {
-            base.OnActivated(e);
-            _game.SetActive(true);
-        }
-
         protected override void OnDeactivate(EventArgs e)
         {
             base.OnDeactivate(e);
-            _game.SetActive(false);
             Keyboard.HeldKeys.Clear();
         }
 

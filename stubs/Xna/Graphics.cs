@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Drawing.Text;
-using System.Globalization;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
@@ -16,20 +15,15 @@ namespace Microsoft.Xna.Framework.Graphics
         private byte _r, _g, _b, _a;
 
         public Color(byte r, byte g, byte b, byte a) { _r = r; _g = g; _b = b; _a = a; }
-        public Color(byte r, byte g, byte b) : this(r, g, b, 255) { }
         public Color(float r, float g, float b, float a) : this(ToByte(r), ToByte(g), ToByte(b), ToByte(a)) { }
-        public Color(float r, float g, float b) : this(r, g, b, 1f) { }
         public Color(Vector4 vector) : this(vector.X, vector.Y, vector.Z, vector.W) { }
-        public Color(Vector3 vector) : this(vector.X, vector.Y, vector.Z, 1f) { }
 
         private static byte ToByte(float value) { return (byte)(MathHelper.Clamp(value, 0, 1) * 255f + 0.5f); }
 
-        public byte R { get { return _r; } set { _r = value; } }
-        public byte G { get { return _g; } set { _g = value; } }
-        public byte B { get { return _b; } set { _b = value; } }
-        public byte A { get { return _a; } set { _a = value; } }
-
-        public Vector4 ToVector4() { return new Vector4(_r / 255f, _g / 255f, _b / 255f, _a / 255f); }
+        public byte R { get { return _r; } }
+        public byte G { get { return _g; } }
+        public byte B { get { return _b; } }
+        public byte A { get { return _a; } }
 
         public static Color Black { get { return new Color(0, 0, 0, 255); } }
         public static Color White { get { return new Color(255, 255, 255, 255); } }
@@ -41,19 +35,12 @@ namespace Microsoft.Xna.Framework.Graphics
         public static Color OrangeRed { get { return new Color(255, 69, 0, 255); } }
         public static Color LightBlue { get { return new Color(173, 216, 230, 255); } }
         public static Color LightGreen { get { return new Color(144, 238, 144, 255); } }
-        public static Color Gray { get { return new Color(128, 128, 128, 255); } }
-        public static Color TransparentBlack { get { return new Color(0, 0, 0, 0); } }
-        public static Color CornflowerBlue { get { return new Color(100, 149, 237, 255); } }
 
         public static bool operator ==(Color a, Color b) { return a._r == b._r && a._g == b._g && a._b == b._b && a._a == b._a; }
         public static bool operator !=(Color a, Color b) { return !(a == b); }
         public bool Equals(Color other) { return this == other; }
         public override bool Equals(object obj) { return obj is Color && this == (Color)obj; }
         public override int GetHashCode() { return (_r << 24) | (_g << 16) | (_b << 8) | _a; }
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.CurrentCulture, "{{R:{0} G:{1} B:{2} A:{3}}}", _r, _g, _b, _a);
-        }
 
         internal System.Drawing.Color ToDrawing() { return System.Drawing.Color.FromArgb(_a, _r, _g, _b); }
     }
@@ -69,7 +56,6 @@ namespace Microsoft.Xna.Framework.Graphics
     [Flags]
     public enum TextureUsage { None = 0, AutoGenerateMipMap = 0x400 }
     public enum SurfaceFormat { Color = 1 }
-    public enum VertexElementUsage { Position = 0, TextureCoordinate = 5, Color = 10 }
 
     public interface IGraphicsDeviceService
     {
@@ -124,57 +110,28 @@ namespace Microsoft.Xna.Framework.Graphics
         public SamplerState this[int index] { get { return _states[index]; } }
     }
 
-    public struct VertexElement
-    {
-        public VertexElement(short offset, VertexElementUsage usage) : this() { Offset = offset; VertexElementUsage = usage; }
-
-        public short Offset { get; private set; }
-        public VertexElementUsage VertexElementUsage { get; private set; }
-    }
+    public struct VertexElement { }
 
     public class VertexDeclaration
     {
-        public VertexDeclaration(GraphicsDevice graphicsDevice, VertexElement[] elements)
-        {
-            if (elements == null) throw new ArgumentNullException("elements");
-        }
+        public VertexDeclaration(GraphicsDevice graphicsDevice, VertexElement[] elements) { }
     }
 
-    [Serializable]
     public struct VertexPositionColor
     {
         public Vector3 Position;
         public Color Color;
 
-        public VertexPositionColor(Vector3 position, Color color) { Position = position; Color = color; }
-
-        public static readonly VertexElement[] VertexElements =
-        {
-            new VertexElement(0, VertexElementUsage.Position),
-            new VertexElement(12, VertexElementUsage.Color)
-        };
+        public static readonly VertexElement[] VertexElements = new VertexElement[2];
     }
 
-    [Serializable]
     public struct VertexPositionColorTexture
     {
         public Vector3 Position;
         public Color Color;
         public Vector2 TextureCoordinate;
 
-        public VertexPositionColorTexture(Vector3 position, Color color, Vector2 textureCoordinate)
-        {
-            Position = position;
-            Color = color;
-            TextureCoordinate = textureCoordinate;
-        }
-
-        public static readonly VertexElement[] VertexElements =
-        {
-            new VertexElement(0, VertexElementUsage.Position),
-            new VertexElement(12, VertexElementUsage.Color),
-            new VertexElement(16, VertexElementUsage.TextureCoordinate)
-        };
+        public static readonly VertexElement[] VertexElements = new VertexElement[3];
     }
 
     /// <summary>Owns a System.Drawing back buffer of the preferred size; 3D drawing is a no-op.</summary>
@@ -187,12 +144,6 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             RenderState = new RenderState();
             SamplerStates = new SamplerStateCollection();
-            ResizeBackBuffer(width, height);
-        }
-
-        internal void ResizeBackBuffer(int width, int height)
-        {
-            DisposeBackBuffer();
             BackBuffer = new Bitmap(Math.Max(1, width), Math.Max(1, height), PixelFormat.Format32bppArgb);
             Canvas = System.Drawing.Graphics.FromImage(BackBuffer);
             Canvas.TextRenderingHint = TextRenderingHint.AntiAlias;
@@ -216,46 +167,16 @@ namespace Microsoft.Xna.Framework.Graphics
                 Clear(color);
         }
 
-        public void DrawUserPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int primitiveCount) where T : struct
-        {
-            if (vertexData == null) throw new ArgumentNullException("vertexData");
-            if (vertexOffset < 0 || vertexOffset + VertexCount(primitiveType, primitiveCount) > vertexData.Length)
-                throw new ArgumentOutOfRangeException("primitiveCount", "The vertex array is too small for this draw.");
-        }
+        public void DrawUserPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int primitiveCount) where T : struct { }
 
         public void DrawUserIndexedPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int numVertices,
-                                                 int[] indexData, int indexOffset, int primitiveCount) where T : struct
-        {
-            if (vertexData == null) throw new ArgumentNullException("vertexData");
-            if (indexData == null) throw new ArgumentNullException("indexData");
-            if (vertexOffset < 0 || numVertices < 0 || vertexOffset + numVertices > vertexData.Length)
-                throw new ArgumentOutOfRangeException("numVertices", "The vertex array is too small for this draw.");
-            if (indexOffset < 0 || indexOffset + VertexCount(primitiveType, primitiveCount) > indexData.Length)
-                throw new ArgumentOutOfRangeException("primitiveCount", "The index array is too small for this draw.");
-        }
+                                                 int[] indexData, int indexOffset, int primitiveCount) where T : struct { }
 
-        private static int VertexCount(PrimitiveType type, int primitives)
+        public void Dispose()
         {
-            if (primitives <= 0) return 0;
-            switch (type)
-            {
-                case PrimitiveType.PointList: return primitives;
-                case PrimitiveType.LineList: return primitives * 2;
-                case PrimitiveType.LineStrip: return primitives + 1;
-                case PrimitiveType.TriangleList: return primitives * 3;
-                default: return primitives + 2;
-            }
+            Canvas.Dispose();
+            BackBuffer.Dispose();
         }
-
-        private void DisposeBackBuffer()
-        {
-            if (Canvas != null) Canvas.Dispose();
-            if (BackBuffer != null) BackBuffer.Dispose();
-            Canvas = null;
-            BackBuffer = null;
-        }
-
-        public void Dispose() { DisposeBackBuffer(); }
     }
 
     public class Texture2D : IDisposable
@@ -266,16 +187,10 @@ namespace Microsoft.Xna.Framework.Graphics
             Height = height;
         }
 
-        public Texture2D(GraphicsDevice graphicsDevice, int width, int height)
-            : this(graphicsDevice, width, height, 1, TextureUsage.None, SurfaceFormat.Color) { }
-
         public string Name { get; set; }
         public int Width { get; private set; }
         public int Height { get; private set; }
-        public void SetData<T>(T[] data) where T : struct
-        {
-            if (data == null) throw new ArgumentNullException("data");
-        }
+        public void SetData<T>(T[] data) where T : struct { }
 
         public void Dispose() { }
     }
@@ -288,11 +203,9 @@ namespace Microsoft.Xna.Framework.Graphics
         internal SpriteFont() { LineSpacing = 24; }
 
         public int LineSpacing { get; set; }
-        public float Spacing { get; set; }
 
         public Vector2 MeasureString(string text)
         {
-            if (text == null) throw new ArgumentNullException("text");
             string[] lines = text.Replace("\r", "").Split('\n');
             int longest = 0;
             foreach (string line in lines)
@@ -313,7 +226,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public SpriteBatch(GraphicsDevice graphicsDevice)
         {
-            if (graphicsDevice == null) throw new ArgumentNullException("graphicsDevice");
             _device = graphicsDevice;
         }
 
@@ -331,25 +243,18 @@ namespace Microsoft.Xna.Framework.Graphics
             _inBeginEnd = false;
         }
 
-        public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color) { CheckSprite(texture); }
-        public void Draw(Texture2D texture, Vector2 position, Color color) { CheckSprite(texture); }
-        public void Draw(Texture2D texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color) { CheckSprite(texture); }
+        public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color) { CheckInBatch(); }
+        public void Draw(Texture2D texture, Vector2 position, Color color) { CheckInBatch(); }
 
         public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation,
                          Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
         {
-            CheckSprite(texture);
-        }
-
-        public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation,
-                         Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth)
-        {
-            CheckSprite(texture);
+            CheckInBatch();
         }
 
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color)
         {
-            DrawText(spriteFont, text, position, color, 0, Vector2.Zero, Vector2.One);
+            DrawText(spriteFont, text, position, color, 0, Vector2.Zero, new Vector2(1, 1));
         }
 
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation,
@@ -364,18 +269,15 @@ namespace Microsoft.Xna.Framework.Graphics
             DrawText(spriteFont, text, position, color, rotation, origin, scale);
         }
 
-        private void CheckSprite(Texture2D texture)
+        private void CheckInBatch()
         {
-            if (texture == null) throw new ArgumentNullException("texture");
             if (!_inBeginEnd) throw new InvalidOperationException("Begin must be called before Draw.");
         }
 
         /// <summary>Draws at position - origin * scale (rotated about position), one line per LineSpacing.</summary>
         private void DrawText(SpriteFont font, string text, Vector2 position, Color color, float rotation, Vector2 origin, Vector2 scale)
         {
-            if (font == null) throw new ArgumentNullException("spriteFont");
-            if (text == null) throw new ArgumentNullException("text");
-            if (!_inBeginEnd) throw new InvalidOperationException("Begin must be called before DrawString.");
+            CheckInBatch();
             DrawnText.Add(text);
 
             System.Drawing.Graphics g = _device.Canvas;
@@ -429,8 +331,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         internal EffectPassCollection() { }
 
-        public int Count { get { return _passes.Length; } }
-        public EffectPass this[int index] { get { return _passes[index]; } }
         public IEnumerator<EffectPass> GetEnumerator() { return ((IEnumerable<EffectPass>)_passes).GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -487,8 +387,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void CopyAbsoluteBoneTransformsTo(Matrix[] destinationBoneTransforms)
         {
-            if (destinationBoneTransforms == null) throw new ArgumentNullException("destinationBoneTransforms");
-            if (destinationBoneTransforms.Length < Bones.Count) throw new ArgumentOutOfRangeException("destinationBoneTransforms");
             for (int i = 0; i < Bones.Count; i++)
                 destinationBoneTransforms[i] = Matrix.Identity;
         }

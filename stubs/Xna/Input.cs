@@ -43,7 +43,6 @@ namespace Microsoft.Xna.Framework.Input
 
         public bool IsKeyDown(Keys key) { return _keys != null && Array.IndexOf(_keys, key) >= 0; }
         public bool IsKeyUp(Keys key) { return !IsKeyDown(key); }
-        public Keys[] GetPressedKeys() { return _keys == null ? new Keys[0] : (Keys[])_keys.Clone(); }
     }
 
     public static class Keyboard
@@ -63,10 +62,7 @@ namespace Microsoft.Xna.Framework.Input
 
     public struct GamePadThumbSticks
     {
-        internal GamePadThumbSticks(Vector2 left, Vector2 right) : this() { Left = left; Right = right; }
-
         public Vector2 Left { get; private set; }
-        public Vector2 Right { get; private set; }
     }
 
     public struct GamePadDPad
@@ -88,10 +84,6 @@ namespace Microsoft.Xna.Framework.Input
 
         public ButtonState A { get; private set; }
         public ButtonState B { get; private set; }
-        public ButtonState X { get; private set; }
-        public ButtonState Y { get; private set; }
-        public ButtonState Back { get; private set; }
-        public ButtonState Start { get; private set; }
     }
 
     public struct GamePadState
@@ -119,7 +111,7 @@ namespace Microsoft.Xna.Framework.Input
                 return new GamePadState();
             KeyboardState k = Keyboard.GetState();
             return new GamePadState(
-                new GamePadThumbSticks(Vector2.Zero, Vector2.Zero),
+                new GamePadThumbSticks(),
                 new GamePadDPad(Pressed(k, Keys.Up), Pressed(k, Keys.Down), Pressed(k, Keys.Left), Pressed(k, Keys.Right)),
                 new GamePadButtons(Pressed(k, Keys.Enter), Pressed(k, Keys.Escape)));
         }

@@ -1,6 +1,5 @@
 // Stand-in for Microsoft XNA Framework 3.1: vectors, matrix, MathHelper and Rectangle (Microsoft.Xna.Framework).
 using System;
-using System.Globalization;
 
 namespace Microsoft.Xna.Framework
 {
@@ -14,7 +13,6 @@ namespace Microsoft.Xna.Framework
         public Vector2(float value) { X = value; Y = value; }
 
         public static Vector2 Zero { get { return new Vector2(0, 0); } }
-        public static Vector2 One { get { return new Vector2(1, 1); } }
         public static Vector2 UnitX { get { return new Vector2(1, 0); } }
         public static Vector2 UnitY { get { return new Vector2(0, 1); } }
 
@@ -62,10 +60,6 @@ namespace Microsoft.Xna.Framework
         public bool Equals(Vector2 other) { return this == other; }
         public override bool Equals(object obj) { return obj is Vector2 && this == (Vector2)obj; }
         public override int GetHashCode() { return X.GetHashCode() ^ (Y.GetHashCode() * 397); }
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.CurrentCulture, "{{X:{0} Y:{1}}}", X, Y);
-        }
     }
 
     [Serializable]
@@ -77,12 +71,9 @@ namespace Microsoft.Xna.Framework
 
         public Vector3(float x, float y, float z) { X = x; Y = y; Z = z; }
 
-        public static Vector3 Zero { get { return new Vector3(0, 0, 0); } }
         public static Vector3 UnitY { get { return new Vector3(0, 1, 0); } }
-        public static Vector3 UnitZ { get { return new Vector3(0, 0, 1); } }
 
         public float Length() { return (float)Math.Sqrt(X * X + Y * Y + Z * Z); }
-        public void Normalize() { this = this / Length(); }
         public static Vector3 Normalize(Vector3 v) { return v / v.Length(); }
         public static float Dot(Vector3 a, Vector3 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
         public static Vector3 Cross(Vector3 a, Vector3 b)
@@ -106,11 +97,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator *(Vector3 v, float s) { return new Vector3(v.X * s, v.Y * s, v.Z * s); }
         public static Vector3 operator *(float s, Vector3 v) { return new Vector3(v.X * s, v.Y * s, v.Z * s); }
         public static Vector3 operator /(Vector3 v, float d) { return new Vector3(v.X / d, v.Y / d, v.Z / d); }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.CurrentCulture, "{{X:{0} Y:{1} Z:{2}}}", X, Y, Z);
-        }
     }
 
     [Serializable]
@@ -127,11 +113,6 @@ namespace Microsoft.Xna.Framework
         {
             return new Vector4(a.X + (b.X - a.X) * amount, a.Y + (b.Y - a.Y) * amount,
                                a.Z + (b.Z - a.Z) * amount, a.W + (b.W - a.W) * amount);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.CurrentCulture, "{{X:{0} Y:{1} Z:{2} W:{3}}}", X, Y, Z, W);
         }
     }
 
@@ -164,15 +145,6 @@ namespace Microsoft.Xna.Framework
             set { M41 = value.X; M42 = value.Y; M43 = value.Z; }
         }
 
-        public static Matrix CreateTranslation(float x, float y, float z)
-        {
-            Matrix m = Identity;
-            m.M41 = x; m.M42 = y; m.M43 = z;
-            return m;
-        }
-
-        public static Matrix CreateTranslation(Vector3 position) { return CreateTranslation(position.X, position.Y, position.Z); }
-
         public static Matrix CreateRotationZ(float radians)
         {
             float c = (float)Math.Cos(radians), s = (float)Math.Sin(radians);
@@ -203,10 +175,6 @@ namespace Microsoft.Xna.Framework
 
         public static Matrix CreatePerspectiveFieldOfView(float fieldOfView, float aspectRatio, float nearPlaneDistance, float farPlaneDistance)
         {
-            if (fieldOfView <= 0 || fieldOfView >= Math.PI) throw new ArgumentOutOfRangeException("fieldOfView");
-            if (nearPlaneDistance <= 0) throw new ArgumentOutOfRangeException("nearPlaneDistance");
-            if (farPlaneDistance <= 0) throw new ArgumentOutOfRangeException("farPlaneDistance");
-            if (nearPlaneDistance >= farPlaneDistance) throw new ArgumentOutOfRangeException("nearPlaneDistance");
             float yScale = 1f / (float)Math.Tan(fieldOfView * 0.5f);
             Matrix m = new Matrix();
             m.M11 = yScale / aspectRatio;
@@ -259,16 +227,6 @@ namespace Microsoft.Xna.Framework
             }
             return FromArray(inv);
         }
-
-        public static Matrix operator *(Matrix a, Matrix b)
-        {
-            float[] x = a.ToArray(), y = b.ToArray();
-            double[] r = new double[16];
-            for (int i = 0; i < 4; i++)
-                for (int j = 0; j < 4; j++)
-                    r[i * 4 + j] = x[i * 4] * y[j] + x[i * 4 + 1] * y[4 + j] + x[i * 4 + 2] * y[8 + j] + x[i * 4 + 3] * y[12 + j];
-            return FromArray(r);
-        }
     }
 
     public static class MathHelper
@@ -282,7 +240,6 @@ namespace Microsoft.Xna.Framework
         public static float Min(float value1, float value2) { return Math.Min(value1, value2); }
         public static float Max(float value1, float value2) { return Math.Max(value1, value2); }
         public static float Clamp(float value, float min, float max) { return value > max ? max : (value < min ? min : value); }
-        public static float ToRadians(float degrees) { return degrees * (float)(Math.PI / 180); }
     }
 
     [Serializable]
@@ -294,15 +251,5 @@ namespace Microsoft.Xna.Framework
         public int Height;
 
         public Rectangle(int x, int y, int width, int height) { X = x; Y = y; Width = width; Height = height; }
-
-        public int Left { get { return X; } }
-        public int Right { get { return X + Width; } }
-        public int Top { get { return Y; } }
-        public int Bottom { get { return Y + Height; } }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.CurrentCulture, "{{X:{0} Y:{1} Width:{2} Height:{3}}}", X, Y, Width, Height);
-        }
     }
 }
