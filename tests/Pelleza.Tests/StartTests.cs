@@ -47,7 +47,7 @@ namespace Pelleza.Tests
         }
 
         [Fact]
-        public void SplashGoesOnToTheMainMenu()
+        public void SplashGoesOnToTheMainMenuWhoseExitEndsTheGame()
         {
             using (GameDriver game = new GameDriver())
             {
@@ -59,6 +59,9 @@ namespace Pelleza.Tests
                 Assert.IsType<BackgroundScreen>(game.Screens[0]);
                 Assert.Equal(2, game.Screens.Length);
                 Assert.True(game.Shows("Single Player"));
+
+                game.Choose("Exit");
+                Assert.True(game.Game.ExitRequested);
             }
         }
     }
