@@ -161,7 +161,7 @@ namespace Pelleza.Tests
         }
 
         [Fact]
-        public void TurningRoundInTheAirIsATrickThatEarnsBoost()
+        public void TricksChainedInTheAirRaiseTheMultiplierAndEarnBoost()
         {
             using (GameDriver game = new GameDriver())
             {
@@ -171,12 +171,16 @@ namespace Pelleza.Tests
                 float boost = vehicle.Boost;
 
                 game.Hold(Keys.Up);
-                game.TickUntil(() => vehicle.Position.X > 500 && !vehicle.FrontWheelOnGround && !vehicle.RearWheelOnGround,
+                game.TickUntil(() => vehicle.Position.X > 300 && !vehicle.FrontWheelOnGround && !vehicle.RearWheelOnGround,
                     LapFrames, "the jump");
-                game.Press(Keys.Down);
+                game.Hold(Keys.Left);
+                game.TickUntil(() => game.Shows("BACK ROLL X 1"), 120, "a roll");
+                game.Release(Keys.Left);
+                Assert.Equal(boost + 100 / 5, vehicle.Boost);
 
-                Assert.True(game.Shows("FRONT TO BACK X 1"));
-                Assert.Equal(boost + 25 / 5, vehicle.Boost);
+                game.Press(Keys.Down);
+                Assert.True(game.Shows("FRONT TO BACK X 2"));
+                Assert.Equal(boost + 100 / 5 + 25 / 5 * 2, vehicle.Boost);
             }
         }
 
