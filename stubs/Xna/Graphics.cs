@@ -73,14 +73,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class RenderState
     {
-        public RenderState()
-        {
-            DepthBufferEnable = true;
-            DepthBufferWriteEnable = true;
-            CullMode = CullMode.CullCounterClockwiseFace;
-            PointSize = 1;
-        }
-
         public bool DepthBufferEnable { get; set; }
         public bool DepthBufferWriteEnable { get; set; }
         public CullMode CullMode { get; set; }
@@ -91,8 +83,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class SamplerState
     {
-        public SamplerState() { AddressU = TextureAddressMode.Wrap; AddressV = TextureAddressMode.Wrap; }
-
         public TextureAddressMode AddressU { get; set; }
         public TextureAddressMode AddressV { get; set; }
     }
@@ -353,13 +343,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class BasicEffect : Effect
     {
-        public BasicEffect(GraphicsDevice device, EffectPool effectPool)
-        {
-            World = Matrix.Identity;
-            View = Matrix.Identity;
-            Projection = Matrix.Identity;
-            Alpha = 1;
-        }
+        public BasicEffect(GraphicsDevice device, EffectPool effectPool) { }
 
         public Matrix World { get; set; }
         public Matrix View { get; set; }
