@@ -272,7 +272,7 @@ namespace Microsoft.Xna.Framework
         public GameForm(Game game)
         {
             _game = game;
-            Text = "Pelleza";
+            Text = Application.ProductName;
             BackColor = System.Drawing.Color.Black;
             KeyPreview = true;
             DoubleBuffered = true;
