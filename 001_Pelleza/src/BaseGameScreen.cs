@@ -148,12 +148,10 @@ namespace Pelleza
         /// <summary>
         /// A zero delay switches at once; otherwise the state becomes WaitForNextState and the
         /// switch happens in Update once the delay has passed. The timer uses paused-corrected game
-        /// time.
+        /// time, and only a delayed change sets it, so a pause keeps the rest of a pending delay.
         /// </summary>
         protected void ChangeState(GameState nextState, TimeSpan delay)
         {
-            _stateChangeTime = _gameTime.TotalGameTime;
-            _stateChangeDelay = delay;
             // Stored before the switch, so pausing through ChangeState remembers the state to
             // resume.
             _prevGameState = _gameState;
@@ -164,6 +162,8 @@ namespace Pelleza
             }
             else
             {
+                _stateChangeTime = _gameTime.TotalGameTime;
+                _stateChangeDelay = delay;
                 _gameState = GameState.WaitForNextState;
                 _nextGameState = nextState;
             }

@@ -197,9 +197,9 @@ namespace Pelleza
             }
             else
             {
-                // Removes the last pause from the total: game time = real game total - pause end +
+                // Removes the pauses from the total: game time = real game total - pause end +
                 // pause start. For example, a pause from 10s to 14s makes the real time 20s read
-                // as 16s. Only the most recent pause is subtracted.
+                // as 16s. The pause start is itself game time, so earlier pauses stay out.
                 _gameTime = new GameTime(gameTime.TotalRealTime, gameTime.ElapsedRealTime,
                     _realGameTime.TotalGameTime - _pauseEndTime + _pauseStartTime, gameTime.ElapsedGameTime);
 
@@ -213,8 +213,9 @@ namespace Pelleza
                         Player nextPlayer = _players[0];
                         // Picks the next player. Eliminated players (TimeLeft zero) are skipped. A
                         // player with no lap yet (BestTime zero) goes first; otherwise the player
-                        // with the slowest best time goes next. If every player is eliminated, the
-                        // choice falls back to _players[0].
+                        // with the slowest best time goes next; an eliminated _players[0] gives way
+                        // to any other. If every player is eliminated, the choice falls back to
+                        // _players[0].
                         for (int i = 0; i < _players.Count; i++)
                         {
                             if (_players[i].TimeLeft == TimeSpan.Zero)
@@ -227,7 +228,7 @@ namespace Pelleza
                                 nextPlayer = _players[i];
                                 break;
                             }
-                            else if (_players[i].BestTime > nextPlayer.BestTime)
+                            else if (nextPlayer.TimeLeft == TimeSpan.Zero || _players[i].BestTime > nextPlayer.BestTime)
                             {
                                 nextPlayer = _players[i];
                             }
@@ -243,6 +244,7 @@ namespace Pelleza
                         // Set to -1 because crossing the start checkpoint (index 0) at the start
                         // increments it to 0. The lap is complete when it reaches 1.
                         _currentPlayer.CurrentLap = -1;
+                        _currentPlayer.CheckpointTimes.Clear();
                         Track.Instance.AddObject(_currentPlayer.Vehicle);
                         _startCounter.Reset();
 
@@ -486,7 +488,7 @@ namespace Pelleza
             ChangeState(GameState.Paused, TimeSpan.Zero);
 
             // Save time when game was paused
-            _pauseStartTime = _realGameTime.TotalGameTime;
+            _pauseStartTime = _gameTime.TotalGameTime;
         }
 
         public void OnContinue(object obj, EventArgs args)
@@ -503,9 +505,9 @@ namespace Pelleza
 
         private void OnGiveUp(object obj, EventArgs args)
         {
-            // Giving up counts as elimination. The next setup then skips this player.
+            // Giving up counts as elimination, and ends the race as one does.
             _currentPlayer.TimeLeft = TimeSpan.Zero;
-            ChangeState(GameState.PlayerSetup, TimeSpan.Zero);
+            OnAfterElimination(obj, args);
         }
 
         protected void OnRestart(object sender, EventArgs e)
@@ -613,11 +615,12 @@ namespace Pelleza
         {
             Checkpoint checkpoint = (Checkpoint)args.Data;
             Player p = vehicle.Player;
-            // The time at this checkpoint is stored for later comparison with the leader.
+            // The time at this checkpoint is stored for later comparison with the leader. The
+            // list holds one turn: the start line, every checkpoint, then the start line again.
             p.CheckpointTimes.Add(p.TotalTime);
 
-            // Index across laps: checkpoint index + lap * number of checkpoints.
-            int cpIndex = checkpoint.Index + p.CurrentLap * Track.Instance.Checkpoints.Count;
+            // Place of this crossing in the turn.
+            int cpIndex = p.CheckpointTimes.Count - 1;
             //Check if there is a leading player
             List<TimeSpan> leadCpTimes = null;       
             if (_players.Count != 1) 
@@ -627,7 +630,7 @@ namespace Pelleza
 
             // A split is shown only when the leader has a full set of checkpoint times. Green
             // means ahead of the leader, red means behind.
-            if (leadCpTimes != null && leadCpTimes.Count == Track.Instance.Checkpoints.Count)
+            if (leadCpTimes != null && leadCpTimes.Count == Track.Instance.Checkpoints.Count + 1)
             {
                 TimeSpan diff = p.TotalTime - leadCpTimes[cpIndex];
 

@@ -75,7 +75,7 @@ namespace Pelleza
 
             // While it runs, this block makes the screen drift vertically at 20 pixels per second.
             if (ScreenState != Pelleza.ScreenState.TransitionOn
-                || ScreenState != Pelleza.ScreenState.TransitionOff)
+                && ScreenState != Pelleza.ScreenState.TransitionOff)
             {
                 float height = ScreenManager.GraphicsDevice.Viewport.Height;
                 // Moves up while the table's bottom is lower than 100 pixels above the viewport

@@ -452,7 +452,7 @@ namespace Pelleza
 
         /// <summary>
         /// Orders by more laps completed first, then by lower total time, then by lower
-        /// CurrentCheckpoint. Equal vehicles return +1 rather than 0.
+        /// CurrentCheckpoint. Equal vehicles return 0.
         /// </summary>
         public static int TimeSorter(Vehicle a, Vehicle b)
         {
@@ -475,7 +475,7 @@ namespace Pelleza
                 return +1;
 
 
-            return +1;
+            return 0;
         }
     }
 }

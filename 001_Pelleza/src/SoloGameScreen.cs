@@ -219,12 +219,12 @@ namespace Pelleza
 
             pauseMenuScreen.IsInfoScreen = true;
             pauseMenuScreen.ReplayEvent += OnReplay;
-            pauseMenuScreen.RestartEvent += OnPlayerRestart;
+            pauseMenuScreen.RestartEvent += OnRestart;
             pauseMenuScreen.NextTrackEvent += OnNextTrack;
             pauseMenuScreen.QuitEvent += OnQuit;
 
-            // Pausing freezes the clock and sound behind the results menu; replay resumes through
-            // UnPause.
+            // Pausing freezes the clock and sound behind the results menu; replay and restart
+            // resume through UnPause.
             PauseGame();
 
             ScreenManager.AddScreen(pauseMenuScreen);

@@ -153,8 +153,8 @@ namespace Pelleza
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            // in seconds
-            float time = (float)gameTime.TotalGameTime.TotalSeconds;
+            // in seconds since the first update, as the exit timer counts
+            float time = (float)(gameTime.TotalGameTime - _startTime).TotalSeconds;
 
             // The whole target and depth buffer are cleared to black, so nothing drawn beneath
             // this screen shows through the logo.
@@ -175,7 +175,7 @@ namespace Pelleza
                     // of the screen.
                     Vector2 origin = new Vector2(_uniqueLogo.Width / 2f, _uniqueLogo.Height / 2f);
                     float angle = 0;
-                    // Scale grows linearly with total game time over the three-second span: at 1.5
+                    // Scale grows linearly with that time over the three-second span: at 1.5
                     // seconds the scale is 0.5, and at 3 seconds it is 1.
                     float scale = time / (float)UniqueLogoEndTime.TotalSeconds;
                     

@@ -97,8 +97,15 @@ namespace Pelleza
             formatter.Binder = new GhostDataBinder();
             Stream stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
 
-            GhostData data = (GhostData)formatter.Deserialize(stream);
-            stream.Close();
+            GhostData data;
+            try
+            {
+                data = (GhostData)formatter.Deserialize(stream);
+            }
+            finally
+            {
+                stream.Close();
+            }
 
             return data;
         }

@@ -86,7 +86,7 @@ namespace Pelleza.Tests
         }
 
         [Fact]
-        public void RestartFromThePauseMenuOrTheRestartKeyStartsTheRunAgain()
+        public void RestartFromThePauseMenuTheRestartKeyOrTheResultStartsTheRunAgain()
         {
             using (GameDriver game = new GameDriver())
             {
@@ -114,6 +114,16 @@ namespace Pelleza.Tests
                 game.Press(Keys.Enter);
                 game.TickUntilRaceState(BaseGameScreen.GameState.CountdownStarted, 300);
                 Assert.True(Math.Abs(game.Player.Vehicle.Position.X - start.X) < 5);
+
+                // From the result menu the race clock goes on from where the finish paused it:
+                // the second to the result, one to the countdown and its three.
+                game.TickUntilRaceState(BaseGameScreen.GameState.Running, 300);
+                DriveToTheFinish(game);
+                TimeSpan finish = game.Player.StartTime + game.Player.TotalTime;
+                game.Tick(300);
+                game.Choose("Restart");
+                game.TickUntilRaceState(BaseGameScreen.GameState.Running, 600);
+                Assert.InRange(game.Player.StartTime - finish, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(6));
             }
         }
 
