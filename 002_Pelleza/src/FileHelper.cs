@@ -56,9 +56,13 @@ namespace Pelleza {
 			settings.ProhibitDtd = true;
 			settings.XmlResolver = null;
 			XmlReader reader = XmlReader.Create(fs, settings);
-			object result = serializer.Deserialize(reader);
-			reader.Close();
-			fs.Close();
+			object result;
+			try {
+				result = serializer.Deserialize(reader);
+			} finally {
+				reader.Close();
+				fs.Close();
+			}
 
 			return (result);
 		}
@@ -74,8 +78,11 @@ namespace Pelleza {
 			}
 
 			XmlSerializer serializer = new XmlSerializer(type);
-			serializer.Serialize(fs, data);
-			fs.Close();
+			try {
+				serializer.Serialize(fs, data);
+			} finally {
+				fs.Close();
+			}
 		}
 	}
 }

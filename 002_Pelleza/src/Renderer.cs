@@ -398,7 +398,7 @@ namespace Pelleza
 
             // Only the first _numSprites entries are sorted; the slots after them hold sprites
             // from earlier frames.
-            if (_numSprites > 2)
+            if (_numSprites > 1)
                 _sprites.Sort(0, _numSprites, _spriteComparer);
 
             Texture2D texture = _sprites[0].Texture;

@@ -145,10 +145,15 @@ namespace Pelleza
 
             var tail = _parts.Last;
 
-            // The clipping box spans only the head and tail positions, so nodes bending outside
-            // that range are not covered.
+            // The clipping box spans every node, so nodes bending outside the range between head
+            // and tail are covered too.
             Vector3 min = Vector3.Min(head.Value.Position, tail.Value.Position);
             Vector3 max = Vector3.Max(head.Value.Position, tail.Value.Position);
+            foreach (RibbonPart part in _parts)
+            {
+                min = Vector3.Min(min, part.Position);
+                max = Vector3.Max(max, part.Position);
+            }
 
             _bbox = new CollisionBox(new Vector2(min.X, min.Y),
                                      new Vector2(max.X, max.Y));

@@ -46,6 +46,7 @@ namespace Pelleza {
 			foreach (KeyValuePair<string, Texture2D> pair in _textures) {
 				pair.Value.Dispose();
 			}
+			_textures.Clear();
 		}
 
 		private Texture2D LoadTextureFromFile(string fileName) {
@@ -67,6 +68,7 @@ namespace Pelleza {
 					argbArray[y * width + x] = color.ToArgb();
 				}
 			}
+			bitmap.Dispose();
 
 			// A level count of 0 with AutoGenerateMipMap asks for a full mip chain built from the
 			// top level.

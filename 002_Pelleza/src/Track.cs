@@ -235,6 +235,15 @@ namespace Pelleza
                 RemoveObject(obj);
             }
 
+            // Objects on later layers move down one, with their layers.
+            foreach (TrackObject obj in _objects)
+            {
+                if (obj.Layer > index)
+                {
+                    obj.Layer--;
+                }
+            }
+
             _layers.RemoveAt(index);
         }
 
@@ -454,8 +463,9 @@ namespace Pelleza
             TrackSection endsection = FindSectionByEndPoint(vertices[vertices.Count - 1], layer);
             // The section's last vertex coincides with endsection's first vertex, so one copy is
             // dropped. For example, 4 verts with 3 types joined to 3 verts with 2 types gives 6
-            // verts with 5 types, which keeps one type per segment.
-            if (endsection != null)
+            // verts with 5 types, which keeps one type per segment. A section whose end meets its
+            // own start is a closed loop and is left as it is.
+            if (endsection != null && endsection != section)
             {
                 // Remove last section vert
                 section.Verts.RemoveAt(section.Verts.Count - 1);
@@ -530,8 +540,9 @@ namespace Pelleza
         /// <summary>
         /// When fromBegin is false this compares against a section's last vertex, so a new start
         /// point joins onto an existing end. Types and Layers hold one entry per segment, which is
-        /// why the last segment's layer is at Verts.Count - 2. With the default threshold of 0.001,
-        /// points (10,5) and (10.0005,5) are 0.0005 apart and join.
+        /// why the last segment's layer is at Verts.Count - 2; only a segment on the same layer
+        /// joins. With the default threshold of 0.001, points (10,5) and (10.0005,5) are 0.0005
+        /// apart and join.
         /// </summary>
         private TrackSection FindJoiningSection(Vector2 pos, bool fromBegin, int layer)
         {
@@ -552,7 +563,7 @@ namespace Pelleza
 
                 Vector2 delta = pos - secPos;
 
-                if (delta.Length() < _weldThreshold)
+                if (delta.Length() < _weldThreshold && secLayer == layer)
                 {
                     return section;
                 }

@@ -101,6 +101,7 @@ namespace Pelleza {
 			TrackSection section = new TrackSection(_verts);
 			section._layers = new List<int>(_layers);
 			section._types = new List<int>(_types);
+			section.Update();
 			return (section);
 		}
 

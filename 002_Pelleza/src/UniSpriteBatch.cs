@@ -11,8 +11,8 @@ namespace Pelleza {
 	/// </summary>
 	public class UniSpriteBatch {
 		/// <summary>
-		/// Each sprite takes 4 vertices and 6 indices. One texture run must fit in 1000 sprites
-		/// (4000 vertices, 6000 indices).
+		/// Each sprite takes 4 vertices and 6 indices. A texture run is drawn in parts of at most
+		/// 1000 sprites (4000 vertices, 6000 indices).
 		/// </summary>
 		private const int MaxSprites = 1000;
 		private VertexPositionColorTexture[] _vertices = new VertexPositionColorTexture[4 * MaxSprites];
@@ -89,8 +89,8 @@ namespace Pelleza {
 				return;
 			}
 
-			// Lists of one or two sprites keep their submission order.
-			if (_sprites.Count > 2) {
+			// A single sprite needs no sorting.
+			if (_sprites.Count > 1) {
 				_sprites.Sort(new Comparison<Sprite>(Sprite.Compare));
 			}
 
@@ -112,9 +112,9 @@ namespace Pelleza {
 			int vertCount = 0, idxCount = 0;
 
 			foreach (Sprite currSprite in _sprites) {
-				// On a texture change the finished run is flushed and the counts reset, so every
-				// run is built from index 0 of the shared arrays.
-				if (currTexture != currSprite.Texture) {
+				// On a texture change, or once the arrays are full, the finished run is flushed and
+				// the counts reset, so every run is built from index 0 of the shared arrays.
+				if (currTexture != currSprite.Texture || vertCount == _vertices.Length) {
 					DrawBuckets(currTexture, vertCount, idxCount);
 					currTexture = currSprite.Texture;
 					idxCount = 0;
