@@ -235,7 +235,7 @@ namespace Pelleza
                 RemoveObject(obj);
             }
 
-            // Objects on later layers move down one, with their layers.
+            // Later layers move down one index, and so do the objects on them.
             foreach (TrackObject obj in _objects)
             {
                 if (obj.Layer > index)
