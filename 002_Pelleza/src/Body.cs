@@ -103,21 +103,21 @@ namespace Pelleza
         /// collision response push particles between passes.
         /// </summary>
         public delegate void SatisfyConstraintsDelegate();
-        private SatisfyConstraintsDelegate f;
+        private SatisfyConstraintsDelegate _satisfyConstraints;
         public event SatisfyConstraintsDelegate satisfyConstraintsEvent
         {
             add
             {
                 lock (this)
                 {
-                    f += value;
+                    _satisfyConstraints += value;
                 }
             }
             remove
             {
                 lock (this)
                 {
-                    f -= value;
+                    _satisfyConstraints -= value;
                 }
             }
         }
@@ -193,18 +193,18 @@ namespace Pelleza
             do
             {
                 Verlet(dt);
-                SatisfyConstaints();
+                SatisfyConstraints();
                 timeSoFar += dt;
             } while (timeSoFar < finalTime);
         }
 
         protected virtual void OnSatisfyConstraints()
         {
-            if (f != null)
-                f();
+            if (_satisfyConstraints != null)
+                _satisfyConstraints();
         }
 
-        private void SatisfyConstaints()
+        private void SatisfyConstraints()
         {
             // Six relaxation passes; each pass only partly resolves edges that share particles, so
             // fewer passes leave bodies stretchier.

@@ -66,24 +66,24 @@ namespace Pelleza {
         /// </summary>
         private void DuplicateForWrapping() {
             // Sections whose box starts within 300 of either side are copied one track width
-            // across. With Width 2000, min is 1000, so a section with Min.X 800 is also placed at
+            // across. With Width 2000, halfWidth is 1000, so a section with Min.X 800 is also placed at
             // Min.X -1200.
             float threshold = 300.0f;
-            float min = _track.Width / 2.0f;
+            float halfWidth = _track.Width / 2.0f;
 
             List<TrackSection> newSections = new List<TrackSection>();
 
             foreach (TrackSection ts in _track.Sections) {
                 CollisionBox box = new CollisionBox();
                 box.CreateFromPoints(ts.Verts);
-                if (box.Min.X > min - threshold) {
+                if (box.Min.X > halfWidth - threshold) {
                     TrackSection newSection = ts.Clone() as TrackSection;
                     for (int i = 0; i < newSection.Verts.Count; i++) {
                         newSection.Verts[i] -= new Vector2(_track.Width, 0.0f);
                     }
                     newSections.Add(newSection);
                 }
-                if (box.Min.X < -min + threshold) {
+                if (box.Min.X < -halfWidth + threshold) {
                     TrackSection newSection = ts.Clone() as TrackSection;
                     for (int i = 0; i < newSection.Verts.Count; i++) {
                         newSection.Verts[i] += new Vector2(_track.Width, 0.0f);

@@ -20,7 +20,7 @@ namespace Pelleza
         /// </summary>
         private object _object;
         
-        public event CollisionEventDelegate _collisionEvent;
+        public event CollisionEventDelegate CollisionEvent;
 
         public CollisionObject()
         {
@@ -94,8 +94,8 @@ namespace Pelleza
         /// <param name="e"></param>
         public virtual void OnCollision(Object sender, CollisionEventArgs e)
         {
-            if (_collisionEvent != null)
-                _collisionEvent(sender, e);
+            if (CollisionEvent != null)
+                CollisionEvent(sender, e);
         }
 
         public delegate void CollisionEventDelegate(Object sender, CollisionEventArgs e);

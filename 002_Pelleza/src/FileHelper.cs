@@ -17,8 +17,7 @@ namespace Pelleza {
 				return (null);
 			}
 
-			FileStream fileStream = File.Open(fullFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-			return (fileStream);
+			return File.Open(fullFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 		}
 
 		/// <summary>

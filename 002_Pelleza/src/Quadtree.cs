@@ -52,7 +52,7 @@ namespace Pelleza
                 for (int i = 0; i < 4; i++)
                 {
                     CollisionBox quadrant = GetQuadrant(i);
-                    List<Edge> edges2 = new List<Edge>();
+                    List<Edge> quadrantEdges = new List<Edge>();
                     // An edge crossing several quadrants is added to each, so queries can return
                     // the same edge more than once.
                     foreach (Edge e in edges)
@@ -60,15 +60,15 @@ namespace Pelleza
                         // Is the edge within this quadrant?
                         if (IntersectEdge(quadrant, verts[e.P1].Position, verts[e.P2].Position))
                         {
-                            edges2.Add(e);
+                            quadrantEdges.Add(e);
                             numAddedEdges++;
                         }
                     }
 
                     // Empty quadrants get no child, so queries skip null children.
-                    if (edges2.Count > 0)
+                    if (quadrantEdges.Count > 0)
                     {
-                        _children[i] = new Node(quadrant, edges2, maxLevels, level + 1, ref verts);
+                        _children[i] = new Node(quadrant, quadrantEdges, maxLevels, level + 1, ref verts);
                     }
                 }
 

@@ -180,7 +180,7 @@ namespace Pelleza
                 {
                     lt = (LayerTrigger)to;
                     t = new Trigger();
-                    t.Type = 0;
+                    t.Type = (int)Track.TriggerTypes.LayerChange;
                     // The target layer goes in Attribute.X; the bounds come from Point1 and Point2
                     // rather than the world bounding box.
                     t.Attribute.X = lt.LayerIndex;
@@ -195,7 +195,7 @@ namespace Pelleza
                     g2 = new Trigger();
                     g2.Min = to.WorldBoundingBox.Min;
                     g2.Max = to.WorldBoundingBox.Max;
-                    g2.Type = 1;
+                    g2.Type = (int)Track.TriggerTypes.GravityChange;
                     g2.Layer = to.Layer;
                     // Z and W stay zero; only X and Y carry gravity.
                     g2.Attribute = new Vector4(g.Gravity.X, g.Gravity.Y, 0, 0);
@@ -204,7 +204,7 @@ namespace Pelleza
                 else if (to.GetType() == typeof(KillTrigger))
                 {
                     k = new Trigger();
-                    k.Type = 2;
+                    k.Type = (int)Track.TriggerTypes.Kill;
                     k.Min = to.WorldBoundingBox.Min;
                     k.Max = to.WorldBoundingBox.Max;
                     k.Layer = to.Layer;

@@ -77,37 +77,33 @@ namespace Pelleza {
 
 			Vector2 left = verts[0] - (n * TrackThickness);
 			Vector2 right;
-			float px, py;
 			float d = 0;
 			int currLayer = 0;
-			float verticalLength = 0.0f;
+			float totalLength = 0.0f;
 
 			//calculate total length
 			for (int i = 1; i < verts.Count; ++i) {
 				Vector2 v0 = verts[i - 1];
 				Vector2 v1 = verts[i];
 
-				Vector2 length = v1 - v0;
-				verticalLength += length.Length();
+				Vector2 delta = v1 - v0;
+				totalLength += delta.Length();
 			}
 
 			for (int i = 1; i < verts.Count; ++i) {
 				Vector2 v0 = verts[i - 1];
 				Vector2 v1 = verts[i];
 
-				Vector2 length = v1 - v0;
-				n = Vector2.Normalize(VectorHelper.CalculateNormal(length));
+				Vector2 delta = v1 - v0;
+				n = Vector2.Normalize(VectorHelper.CalculateNormal(delta));
 
 				// right takes the previous left, so each quad's offset edge starts where the last
 				// one ended.
-				px = left.X;
-				py = left.Y;
+				right = left;
 				left = v1 - (n * TrackThickness);
-				right.X = px;
-				right.Y = py;
 
 				float lastLength = d;
-				d += length.Length();
+				d += delta.Length();
 
 				// U runs along the track in thickness units times the stretch; V is 0 on the spine
 				// and 1 on the offset edge. A segment from 50 to 100 gives U from 1.0 to 2.0.
@@ -126,11 +122,11 @@ namespace Pelleza {
 					nextLayer = layers[currLayer + 1];
 				}
 
-				float depth1 = (float)layer;
-				float depth2 = (float)nextLayer;
+				float depth1 = layer;
+				float depth2 = nextLayer;
 
-				float depth3 = (float)nextLayer;
-				float depth4 = (float)layer;
+				float depth3 = nextLayer;
+				float depth4 = layer;
 
 				TrackTriangle triangle = new TrackTriangle();
 				triangle.Verts = new Vector3[3];
