@@ -93,8 +93,8 @@ namespace Pelleza
             _texture = TextureManager.Instance.LoadTexture("Images\\" + _textureName);
 
             // Tile size always follows the loaded texture, overwriting any value set earlier.
-            this.TileWidth = (float)(_texture.Width);
-            this.TileHeight = (float)(_texture.Height);
+            this.TileWidth = _texture.Width;
+            this.TileHeight = _texture.Height;
         }
 
         public void Update(GameTime gameTime)
@@ -143,15 +143,15 @@ namespace Pelleza
             _screenWidth = _graphicsDevice.Viewport.Width;
             _screenHeight = _graphicsDevice.Viewport.Height;
 
-            float hHalfWidth = _screenWidth / 2.0f;
-            float hHalfHeight = _screenHeight / 2.0f;
+            float halfWidth = _screenWidth / 2.0f;
+            float halfHeight = _screenHeight / 2.0f;
 
-            float left = 0.0f - hHalfWidth;
+            float left = 0.0f - halfWidth;
             // The quad spans the viewport centred on the origin, e.g. 800x600 gives x from -400 to
             // 400 and y from 300 to -300.
-            float right = _screenWidth - hHalfWidth;
-            float top = hHalfHeight - 0.0f;
-            float bottom = hHalfHeight - _screenHeight;
+            float right = _screenWidth - halfWidth;
+            float top = halfHeight - 0.0f;
+            float bottom = halfHeight - _screenHeight;
 
             _vertices[0].Position = new Vector3(left, top, 0.0f);
             _vertices[1].Position = new Vector3(right, top, 0.0f);

@@ -18,15 +18,13 @@ namespace Pelleza
                 return;
             }
 
-            Vector2 start = inPoints[0];
-
-            outPoints.Add(start);
+            outPoints.Add(inPoints[0]);
 
             for (int i = 0; i < inPoints.Count - 1; i++) {
                 // j starts at 1 because the start point of each segment is the previous segment's
                 // last point, which avoids duplicates.
                 for (int j = 1; j <= subdivisions; j++) {
-                    float s = (float)j / (float)subdivisions;
+                    float s = (float)j / subdivisions;
 
                     Vector2 p1 = inPoints[i];
                     Vector2 p2 = inPoints[i+1];

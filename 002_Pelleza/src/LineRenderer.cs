@@ -26,8 +26,8 @@ namespace Pelleza
 
         private GraphicsDevice device;
 
-        private float screenW;
-        private float screenH;
+        private float halfScreenWidth;
+        private float halfScreenHeight;
 
         // Current transform
         private Matrix _viewMatrix;
@@ -59,8 +59,8 @@ namespace Pelleza
         {
             numLines = 0;
             numPoints = 0;
-            screenW = device.Viewport.Width / 2.0f;
-            screenH = device.Viewport.Height / 2.0f;
+            halfScreenWidth = device.Viewport.Width / 2.0f;
+            halfScreenHeight = device.Viewport.Height / 2.0f;
 
             _projMatrix = proj;
             _viewMatrix = view;

@@ -45,7 +45,7 @@ namespace Pelleza
         /// </summary>
         private VertexPositionColor[] _ribbonVertices = new VertexPositionColor[1000];
 
-        private Renderer.Sprite.Compararer _spriteComparer = new Renderer.Sprite.Compararer();
+        private Renderer.Sprite.Comparer _spriteComparer = new Renderer.Sprite.Comparer();
 
         private Matrix _viewMatrix;
         private Matrix _projMatrix;
@@ -252,8 +252,7 @@ namespace Pelleza
 
             int i = _numRibbonVerts;
             int nparts = 0;
-            var start = ribbon.Radius;
-            var maxLeft = ribbon.Radius;
+            var maxHalfWidth = ribbon.Radius;
             var inverseView = RenderManager.Instance.ViewMatrix;
             inverseView = Matrix.Invert(inverseView);
             inverseView.Translation = RenderManager.Instance.ViewMatrix.Translation;
@@ -264,7 +263,7 @@ namespace Pelleza
             // With 4 nodes the step is 0.25. Each node then moves the color 0.25, 0.5, 0.75 and
             // 1.0 of the remaining way toward transparent white, so the tail fades faster than a
             // straight line.
-            float colorLerpStep = 1.0f / (float)ribbon.Nodes.Count;
+            float colorLerpStep = 1.0f / ribbon.Nodes.Count;
             float colorLerp = colorLerpStep;
 
             _ribbonVertices[i].Color = new Color(endColor);
@@ -276,15 +275,15 @@ namespace Pelleza
             {
                 // For node k of N, the half-width is Radius * (1 - k/N). With a radius of 8 and 4
                 // nodes that gives 8, 6, 4, 2; the last node never reaches zero.
-                var left = MathHelper.Lerp(maxLeft, 0.0f, (float)nparts / (float)ribbon.Nodes.Count);
+                var halfWidth = MathHelper.Lerp(maxHalfWidth, 0.0f, (float)nparts / ribbon.Nodes.Count);
                 var perpendicular = VectorHelper.GetPerpendicular(part.Value.Direction);
                 var perp3 = new Vector3(perpendicular.X, perpendicular.Y, 0);
                 var part3 = new Vector3(part.Value.Position.X + _offset.X, part.Value.Position.Y + _offset.Y, 0);
                 var part3Pos = Vector3.Transform(part3, inverseView);
                 _ribbonVertices[i].Color = new Color(startColor);
-                _ribbonVertices[i++].Position = part3Pos + perp3 * left;
+                _ribbonVertices[i++].Position = part3Pos + perp3 * halfWidth;
                 _ribbonVertices[i].Color = new Color(startColor);
-                _ribbonVertices[i++].Position = part3Pos - perp3 * left;
+                _ribbonVertices[i++].Position = part3Pos - perp3 * halfWidth;
                 ++nparts;
                 part = part.Next;
                 startColor = Vector4.Lerp(startColor, endColor, colorLerp);
@@ -678,7 +677,7 @@ namespace Pelleza
                 return a.Position.Y.CompareTo(b.Position.Y);
             }
 
-            public class Compararer : IComparer<Sprite>
+            public class Comparer : IComparer<Sprite>
             {
                 public int Compare(Sprite a, Sprite b)
                 {

@@ -9,15 +9,10 @@ namespace Pelleza {
 		/// </summary>
 		public static Rectangle GetTitleSafeArea(GraphicsDevice graphics, float percent) {
 			// The result spans the whole viewport; percent does not shrink it.
-			Rectangle rect;
-
-			Viewport viewport = graphics.Viewport;
-			rect = new Rectangle(viewport.X,
+			return (new Rectangle(graphics.Viewport.X,
 							graphics.Viewport.Y,
 							graphics.Viewport.Width,
-							graphics.Viewport.Height);
-
-			return (rect);
+							graphics.Viewport.Height));
 		}
 	}
 }

@@ -35,8 +35,7 @@ namespace Pelleza {
 		/// </summary>
 		public Texture2D LoadTexture(string fileName) {
 			try {
-				Texture2D texture = _contentManager.Load<Texture2D>(fileName);
-				return (texture);
+				return (_contentManager.Load<Texture2D>(fileName));
 			} catch (ContentLoadException) {
 				return (LoadTextureFromFile(fileName));
 			}

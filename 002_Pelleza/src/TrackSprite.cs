@@ -238,8 +238,7 @@ namespace Pelleza
             if (_positionTrack.Count < 2)
                 return;
 
-            Vector2 dist = (_positionTrack[1] - _positionTrack[0]);
-            float distance = dist.Length();
+            float distance = (_positionTrack[1] - _positionTrack[0]).Length();
             // A zero move speed gives an infinite or NaN travel time.
             _totalTime = distance / _moveSpeed;
 

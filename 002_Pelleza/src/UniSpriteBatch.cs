@@ -94,9 +94,6 @@ namespace Pelleza {
 				_sprites.Sort(new Comparison<Sprite>(Sprite.Compare));
 			}
 
-			Viewport viewport = _graphicsDevice.Viewport;
-			float aspect = (float)viewport.Width / (float)_graphicsDevice.Viewport.Height;
-
 			// Stored here because DrawBuckets reads them for every texture run.
 			_viewMatrix = viewMatrix;
 			_projMatrix = projMatrix;
