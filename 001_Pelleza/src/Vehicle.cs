@@ -107,7 +107,7 @@ namespace Pelleza
         {
             // When a direction is negative, the sprite is mirrored on the other axis. X direction
             // maps to FlipVertically and Y direction to FlipHorizontally.
-            SpriteEffects effect = 0;
+            SpriteEffects effect = SpriteEffects.None;
             if (_fDirX < 0)
             {
                 effect = effect | SpriteEffects.FlipVertically;
@@ -141,12 +141,12 @@ namespace Pelleza
 
             for (int i = 0; i < 2; i++)
             {
-                // The wheels use the chassis depth plus GhostDataSaveRate (0.05), which orders
+                // The wheels use the chassis depth plus WheelDepthOffset (0.05), which orders
                 // them relative to the chassis.
                 renderer.DrawSprite(_wheelTexture, Particles[i].Position, 
                     new Vector2(_wheelRadius * 2 * fDirX, _wheelRadius * 2 * fDirY), 
                     _wheelAngle[i], 
-                    _depth + GhostDataSaveRate, c, effect);
+                    _depth + WheelDepthOffset, c, effect);
             }
 
             _ribbon.Color = Constants.PlayerRibbonColors[_index];
@@ -155,23 +155,23 @@ namespace Pelleza
             Vector2 drawPos = pos;
             // Points from wheel 1 toward wheel 0. It is negated when facing left, so the trail
             // always leaves from behind the car, 20 units back from the chassis centre.
-            Vector2 normalTowardsTheRight = -Vector2.Normalize(Particles[1].Position - Particles[0].Position);
+            Vector2 towardsTheRear = -Vector2.Normalize(Particles[1].Position - Particles[0].Position);
 
             if (_dirX < 0)
             {
-                normalTowardsTheRight = -normalTowardsTheRight;
+                towardsTheRear = -towardsTheRear;
             }
 
             // The trail grows only while boost strength is above 0.5. Update decays strength by dt
             // after boost ends, so the trail keeps growing about half a second after release, then
             // fades.
-            if (_boostStrenght > 0.5f)
+            if (_boostStrength > 0.5f)
             {
-                _ribbon.Update(drawPos + (normalTowardsTheRight * 20), Vector2.Zero);
+                _ribbon.Update(drawPos + (towardsTheRear * 20), Vector2.Zero);
             }
             else
             {
-                _ribbon.Fade(drawPos + (normalTowardsTheRight * 20), Vector2.Zero);
+                _ribbon.Fade(drawPos + (towardsTheRear * 20), Vector2.Zero);
             }
         }
         public float Depth
@@ -252,10 +252,10 @@ namespace Pelleza
 
         public static readonly float WheelRadius = 12;
         public static readonly float WheelDistance = 26;
-        private float _wheelRadius = 12;
-        private float _wheelDistance = 26;
+        private float _wheelRadius = WheelRadius;
+        private float _wheelDistance = WheelDistance;
         private Ribbon _ribbon = new Ribbon();
-        private float _boostStrenght;
+        private float _boostStrength;
         private CollisionBox[] _wheelBoundingBox = new CollisionBox[2];
 
         private float _alpha = 1.0f;
@@ -269,7 +269,7 @@ namespace Pelleza
 
         const float DefaultSuspensionLength = 5;
 
-        const float GhostDataSaveRate = 0.05f;
+        const float WheelDepthOffset = 0.05f;
 
         private float _depth;
 
@@ -534,8 +534,7 @@ namespace Pelleza
             {
                 return;
             }
-            int width = Track.Instance.Width / 2;
-            int height = Track.Instance.Height / 2;
+            int halfWidth = Track.Instance.Width / 2;
 
             Vector2 pos = Position;
 
@@ -543,7 +542,7 @@ namespace Pelleza
             // The track wraps horizontally. Crossing half the width shifts both current and old
             // positions by the full width, so Verlet velocity is unchanged. The stored position
             // and the trail move with them, so nothing jumps.
-            if (pos.X > width)
+            if (pos.X > halfWidth)
             {
                 offset = Vector2.UnitX * Track.Instance.Width;
                 foreach (Body.Particle particle in Particles)
@@ -555,7 +554,7 @@ namespace Pelleza
                 _oldPosition -= offset;
                 _ribbon.Move(-offset);
             }
-            if (pos.X < -width)
+            if (pos.X < -halfWidth)
             {
                 offset = Vector2.UnitX * Track.Instance.Width;
                 foreach (Body.Particle particle in Particles)
@@ -668,7 +667,7 @@ namespace Pelleza
             
             if(_useBoost && _boost > 0)
             {
-                _boostStrenght = 1;
+                _boostStrength = 1;
                 // Boost drains one unit per frame, not per second, so how long it lasts depends on
                 // frame rate.
                 _boost -= 1;
@@ -682,13 +681,13 @@ namespace Pelleza
             }
             else
             {
-                _boostStrenght -= dt;
-                if (_boostStrenght < 0)
+                _boostStrength -= dt;
+                if (_boostStrength < 0)
                 {
-                    _boostStrenght = 0;
+                    _boostStrength = 0;
                 }
 
-                InvokeEvent(new PlayerEventArgs(PlayerEventArgs.EventType.OnUpdateBoost, _boostStrenght));
+                InvokeEvent(new PlayerEventArgs(PlayerEventArgs.EventType.OnUpdateBoost, _boostStrength));
             }
 
             if (force > MaxMoveForce)
@@ -721,8 +720,8 @@ namespace Pelleza
             _wheelOnGround[0] = false;
             _wheelOnGround[1] = false;
 
-            _fDirX = MathHelper.Lerp(_fDirX, (float)_dirX, 0.1f);
-            _fDirY = MathHelper.Lerp(_fDirY, (float)_dirY, 0.1f);
+            _fDirX = MathHelper.Lerp(_fDirX, _dirX, 0.1f);
+            _fDirY = MathHelper.Lerp(_fDirY, _dirY, 0.1f);
 
             Vector2 fd, bd;
             if (_onGround)
