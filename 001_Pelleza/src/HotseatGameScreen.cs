@@ -100,7 +100,7 @@ namespace Pelleza
                 case GameState.StartCountdown:
                     // Start time is set three seconds ahead so TotalTime counts up from -3 during
                     // the countdown, then is reset exactly at "Go".
-                    CurrentPlayer.StartTime = CurrentGameTime.TotalGameTime + TimeSpan.FromSeconds(3);
+                    CurrentPlayer.StartTime = CurrentGameTime.TotalGameTime + Constants.CountdownTime;
                     SoundManager.Instance.PlaySound("countdown");
                     ChangeState(GameState.CountdownStarted, TimeSpan.Zero);
                     break;
@@ -186,7 +186,7 @@ namespace Pelleza
                     CurrentPlayer.BestTime = CurrentPlayer.TotalTime;
             }
 
-            ChangeState(GameState.PlayerSetup, TimeSpan.FromSeconds(2));
+            ChangeState(GameState.PlayerSetup, Constants.PlayerSetupDelay);
         }
 
         protected void UpdatePlayerTime()
@@ -328,7 +328,7 @@ namespace Pelleza
             if (CurrentGameState != GameState.PlayerFinished)
             {
                 CurrentPlayer.TimeUsed += CurrentPlayer.TotalTime;
-                ChangeState(GameState.PlayerSetup, TimeSpan.FromSeconds(2));
+                ChangeState(GameState.PlayerSetup, Constants.PlayerSetupDelay);
             }
         }
 

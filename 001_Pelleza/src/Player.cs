@@ -94,7 +94,7 @@ namespace Pelleza
 
             // Starts at -3 so the replay clock lines up with the three second countdown used in
             // live runs.
-            TotalTime = TimeSpan.FromSeconds(-3);
+            TotalTime = -Constants.CountdownTime;
         }
 
         public void UpdateReplay(InputState input)
@@ -160,7 +160,7 @@ namespace Pelleza
 
             CurrentLap = -1;
 
-            TotalTime = TimeSpan.FromSeconds(-3);
+            TotalTime = -Constants.CountdownTime;
 
             // Emptying Inputs makes the next HandleInput capture fresh sync data and rewind the
             // ghost.

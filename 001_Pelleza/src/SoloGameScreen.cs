@@ -74,7 +74,7 @@ namespace Pelleza
                 case GameState.StartCountdown:
                     // A provisional start 3 s ahead makes the timer show negative time during the
                     // countdown. It is reset to the exact moment of Go.
-                    CurrentPlayer.StartTime = CurrentGameTime.TotalGameTime + TimeSpan.FromSeconds(3);
+                    CurrentPlayer.StartTime = CurrentGameTime.TotalGameTime + Constants.CountdownTime;
 
                     SoundManager.Instance.PlaySound("countdown");
 
@@ -338,7 +338,7 @@ namespace Pelleza
                 {
                     ForceUpdateInput = true;
                 }
-                ChangeState(GameState.PlayerSetup, TimeSpan.FromSeconds(2));
+                ChangeState(GameState.PlayerSetup, Constants.PlayerSetupDelay);
             }            
         }
 

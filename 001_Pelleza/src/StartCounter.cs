@@ -47,7 +47,7 @@ namespace Pelleza
     {
       if(!_started)
         return false;
-      return (_currentTime - _startTime) >= TimeSpan.FromSeconds(3.0);
+      return (_currentTime - _startTime) >= Constants.CountdownTime;
     }
 
     public void Reset()
@@ -107,7 +107,7 @@ namespace Pelleza
         _number++;
         _overlay.AddText(0, text, TimeSpan.FromSeconds(1.0), Color.White);
       }
-      if (elapsed >= TimeSpan.FromSeconds(3.0) && _number == 3)
+      if (elapsed >= Constants.CountdownTime && _number == 3)
       {
         text = "GO!";
         _number++;
