@@ -102,7 +102,7 @@ namespace Pelleza
 
 			// The image is scaled to the screen width and its aspect ratio is kept, so its height
 			// can be more or less than the screen's.
-			float scaling = (float)fullscreen.Width / (float)_backgroundTexture.Width;
+			float scaling = (float)fullscreen.Width / _backgroundTexture.Width;
 			Rectangle dest = new Rectangle(0, (int)_titlePosition, fullscreen.Width, (int)(_backgroundTexture.Height * scaling));
 
 			if (!_drawTitle)

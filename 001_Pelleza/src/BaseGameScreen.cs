@@ -550,7 +550,7 @@ namespace Pelleza
         {
             // Boost is score / 5 × multiplier; score 100 at ×2 gives 40. Ghost vehicles get boost
             // too, so their replay stays in step with the live run.
-            player.AddBoost(((float)score / 5f) * (float)multiplier);
+            player.AddBoost(score / 5f * multiplier);
 
             if (player == CurrentPlayer.GhostVehicle)
             {

@@ -37,7 +37,6 @@ namespace Pelleza
         protected override bool DrawCustomEntries(Vector2 position, ref Rectangle rect)
         {
             int screenWidth = ScreenManager.GraphicsDevice.Viewport.Width;
-            int gameWidth = ScreenManager.GraphicsDevice.Viewport.Width;
 
             int width = _texture.Width;
             int height = _texture.Height;

@@ -569,8 +569,7 @@ namespace Pelleza
 
             _playerCameraZ = newCameraZ;
             cameraZ = newCameraZ;
-            Vector2 camPos = _currentPlayer.Vehicle.Position;
-            return camPos;
+            return _currentPlayer.Vehicle.Position;
         }
 
         #endregion

@@ -171,14 +171,11 @@ namespace Pelleza
         /// </summary>
         private void DrawLine(int index, Player player, Vector2 position, ref Rectangle rect)
         {
-            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
             SpriteFont font = ScreenManager.Font;            
             float scale = Constants.YAspect * TextScale;
 
             float width = ScreenManager.GraphicsDevice.Viewport.Width;
-            float height = ScreenManager.GraphicsDevice.Viewport.Height;
             float centerX = width / 2;
-            float centerY = height / 2;
             float x = centerX - _width / 2;
             float y = position.Y;
 

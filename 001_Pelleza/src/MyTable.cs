@@ -152,7 +152,7 @@ namespace Pelleza
             this.cellData = new String[cols * rows];
         }
 
-        public void SetColWitdh(int col, float width)
+        public void SetColWidth(int col, float width)
         {
             this.colWidths[col] = width;
         }
@@ -230,7 +230,6 @@ namespace Pelleza
         /// </summary>
         private void DrawCell(float fx, float fy, String s, Color color)
         {
-            Vector2 dimensions = font.MeasureString(s);
             Vector2 scale = new Vector2(aspectX, aspectY);
             Vector2 cell_pos = new Vector2(fx, fy);
             Vector2 origin = new Vector2(0f,0f);

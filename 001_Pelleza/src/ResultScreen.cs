@@ -43,9 +43,9 @@ namespace Pelleza
             _table.SetCell(0, 0, "#");
             _table.SetCell(1, 0, "Name");
             _table.SetCell(2, 0, "Time");
-            _table.SetColWitdh(0, 64);
-            _table.SetColWitdh(1, 200);
-            _table.SetColWitdh(2, 300);
+            _table.SetColWidth(0, 64);
+            _table.SetColWidth(1, 200);
+            _table.SetColWidth(2, 300);
             _table.ShadowColor = Color.Black;
             _table.TitleColor = Color.OrangeRed;
             _table.BaseColor = Color.Orange;

@@ -129,9 +129,8 @@ namespace Pelleza
                 // Any of the four gamepads can adjust. Each press is detected by comparing the
                 // current state with the last one, so holding a direction changes the level only
                 // once.
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < InputState.MaxInputs; i++)
                 {
-                    GamePadState gp = input.CurrentGamePadStates[i];
                     if (input.CurrentGamePadStates[i].IsConnected)
                     {
                         // Stick & DPad inputs

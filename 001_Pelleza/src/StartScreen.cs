@@ -44,7 +44,7 @@ namespace Pelleza
         /// </summary>
         BackgroundScreen _bgScreen;
 
-        public BackgroundScreen BackgrounScreen
+        public BackgroundScreen BackgroundScreen
         {
             set { _bgScreen = value; }
         }
@@ -101,7 +101,7 @@ namespace Pelleza
             {
                 // The title offset shrinks from 100 to 0 as the screen transitions on; for
                 // example, a TransitionPosition of 0.25 gives 75. Nothing is set until a
-                // background screen is assigned through BackgrounScreen.
+                // background screen is assigned through BackgroundScreen.
                 _bgScreen.SetTitlePosition(100f - TransitionPosition * 100);  
             }
 
@@ -134,9 +134,6 @@ namespace Pelleza
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            // in seconds
-            float time = (float)gameTime.TotalGameTime.TotalSeconds;
-
             float screenWidth = ScreenManager.GraphicsDevice.Viewport.Width;
             float screenHeight = ScreenManager.GraphicsDevice.Viewport.Height;
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
@@ -150,7 +147,7 @@ namespace Pelleza
             float spriteAngle = 0;
             // Both the button and its fade follow the screen's transition alpha, so the prompt
             // fades in and out with the screen.
-            Color spriteColor = new Color(1, 1, 1, (TransitionAlpha / (float)(255)));         
+            Color spriteColor = new Color(1, 1, 1, (TransitionAlpha / 255f));         
             
             
             // The bottom-centre origin, combined with the added logo height, places the bottom
